@@ -1,0 +1,34 @@
+using UnityEngine;
+using System.Collections.Generic;
+
+/// <summary>
+/// Component that opens a fixed address set in the inspector.
+/// </summary>
+public class GoToURL : MonoBehaviour
+{
+	public string url;
+	public string id;
+
+	// Use this for initialization
+	void Start ()
+	{
+	
+	}
+	
+	// Update is called once per frame
+	void Update ()
+	{
+	
+	}
+
+	/// <summary>
+	/// Passes url unchanged to the platform's default handler.
+	/// </summary>
+	public void Go ()
+	{
+		Dictionary<string, string> dimensions = new Dictionary<string, string> ();
+		dimensions.Add ("id", id);
+		dimensions.Add ("url", url);
+		Application.OpenURL (url);
+	}
+}
