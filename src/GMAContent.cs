@@ -115,7 +115,7 @@ public class GMAContent
 
 	/// <summary>
 	/// Removes everything stored for this item: the Files/&lt;id&gt; folder, the main file, and the
-	/// &lt;fileName&gt;.meta file that GMAContentManager.Start reads back. Paths that do not exist
+	/// &lt;id&gt;.meta file that GMAContentManager.Start reads back. Paths that do not exist
 	/// are skipped.
 	/// </summary>
 	public virtual void Destroy ()
@@ -134,7 +134,7 @@ public class GMAContent
 			File.Delete (directoryPath);
 		}
 
-		directoryPath = Application.persistentDataPath + "/Files/" + fileName + ".meta";
+		directoryPath = Application.persistentDataPath + "/Files/" + id + ".meta";
 		GMALogger.LogWarning ("[GMAContent.Destroy] Delete file " + directoryPath);
 		if (File.Exists (directoryPath)) 
 		{

@@ -111,7 +111,7 @@ public class GMAContentManager : MonoBehaviour
 		float contentSize = MemoryInfo.CalculateContentSize ();
 		while (contentSize > 100)
 		{
-			if (existedContents.Count < 3)
+			if (existedContents.Count <= 3)
 				break;
 			
 			// The PlayerPrefs key, the files and both collections are cleared together, so a later

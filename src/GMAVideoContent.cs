@@ -186,6 +186,7 @@ public class GMAVideoContent : GMAContent
 		if (reload)
 		{
 			GMALogger.Log("[GMAVideoContent.VideoReady] reload=true paused=" + paused + " videoLastPosition=" + videoLastPosition);
+			reload = false;
 			if (!paused)
 			{
 				VideoPlayer.Instance().Play(this.videoLastPosition, false);
