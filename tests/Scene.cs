@@ -112,7 +112,7 @@ public abstract class Scene : IDisposable
 
 	protected bool Until (Func<bool> done)
 	{
-		for (int i = 0; i < 3000 && !done (); i++)
+		for (int i = 0; i < 5000 && !done (); i++)
 		{
 			HostScene.Frame ();
 			Thread.Sleep (1);

@@ -40,7 +40,7 @@ namespace UnityEngine
 
 		public override string ToString ()
 		{
-			return string.Format (CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", x, y, z);
+			return string.Format (CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###})", x + 0f, y + 0f, z + 0f);
 		}
 	}
 
@@ -66,7 +66,7 @@ namespace UnityEngine
 
 		public override string ToString ()
 		{
-			return string.Format (CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", x, y, z, w);
+			return string.Format (CultureInfo.InvariantCulture, "({0:0.###}, {1:0.###}, {2:0.###}, {3:0.###})", x + 0f, y + 0f, z + 0f, w + 0f);
 		}
 	}
 
