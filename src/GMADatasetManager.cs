@@ -125,6 +125,10 @@ public class GMADatasetManager : MonoBehaviour
 
 						datasets.Add(key, dataSet);
 					}
+					else
+					{
+						dataSet = datasets[key];
+					}
 
 					// A key missing from the saved config, or with a larger remote UPDATED, is
 					// redownloaded. Redownload does nothing while the dataset is still loading.
@@ -309,6 +313,7 @@ public class GMADatasetManager : MonoBehaviour
 			else
 			{
 				Debug.LogError("Failed to load data set " + datasetPath + ".");
+				ready = true;
 				return;
 			}
 
@@ -329,8 +334,8 @@ public class GMADatasetManager : MonoBehaviour
 				ImageTargetBehaviour itb = tb.gameObject.GetComponent<ImageTargetBehaviour> ();
 			}
 			
-			// This is reached only after a successful load, and ConfigDownloadedCoroutine waits
-			// for this flag.
+			// ConfigDownloadedCoroutine waits for this flag, which a failed load or download also
+			// sets, so the next dataset starts and a later Redownload can try again.
 			ready = true;
 		}
 
@@ -359,6 +364,9 @@ public class GMADatasetManager : MonoBehaviour
 			Debug.Log ("Download new dataset http://content.example/vuforia-zips/" + id + ".zip");
 			GMADownloader.Instance().Download("http://content.example/vuforia-zips/" + id + ".zip", ((result) => {
 				DatasetDownloaded(result);
+			}), ((result) => {
+				GMALogger.Log("[Dataset.DownloadAndInstall] " + ((WWW)result).url + " failed:" + ((WWW)result).error);
+				ready = true;
 			}));
 		}
 

@@ -49,7 +49,7 @@ public class GMATouchController : MonoBehaviour, IPointerDownHandler, IPointerUp
 			
 			//Rotate
 			float alpha = prevAlpha;
-			if(l>=1) {
+			if(startLength>=10f && l>=1) {
 				v.Normalize();
 				float dot = Vector2.Dot(v, startVector);
 				float det = v.x * startVector.y - v.y * startVector.x;

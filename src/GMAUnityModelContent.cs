@@ -130,6 +130,7 @@ public class GMAUnityModelContent : GMAContent {
 		l.onFinish = ModelLoaded;
 	}
 	public void ModelLoaded(GMAABLoader loader) {
+		GameObject.Destroy(model);
 		model = loader.go;
 		GameObject.Destroy(loader.gameObject);
 

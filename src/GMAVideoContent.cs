@@ -313,6 +313,7 @@ public class GMAVideoContent : GMAContent
 			
 			if (shouldSwitchOff)
 			{
+				shouldSwitchOff = false;
 				SwitchOff();
 			}
 		}

@@ -25,6 +25,11 @@ public class JobTests : Scene
 		Assert.Null (Find ("New Game Object"));
 		Run ("see clip", "see chair", "see robot", "see other");
 		Assert.Equal (4, Regex.Matches (Log, @"TargetFound\] (clip|chair|robot|other) ").Count);
+
+		// Vuforia started again: the known datasets are kept and the label hides again.
+		Find ("Managers").GetComponent<GMADatasetManager> ().OnVuforiaStarted ();
+		Assert.True (Shown ("Info"));
+		Assert.True (Until (() => !Shown ("Info")));
 	}
 
 	[Fact]
@@ -96,6 +101,12 @@ public class JobTests : Scene
 		Assert.False (Find ("FullScreenCamera").GetComponent<Camera> ().enabled);
 		Assert.Equal (MediaPlayerCtrl.MEDIAPLAYER_STATE.PAUSED, State ());
 		Assert.False (Shown ("VideoScreen"));
+
+		// Found again, fullscreen on and off leaves it playing.
+		Assert.True (Playing ("clip"));
+		DoubleTap ();
+		DoubleTap ();
+		Assert.Equal (MediaPlayerCtrl.MEDIAPLAYER_STATE.PLAYING, State ());
 	}
 
 	[Fact]
@@ -131,6 +142,15 @@ public class JobTests : Scene
 		Assert.True (Until (() => Shown ("ModelPrefab(Clone)")));
 		Assert.Equal ("ContentHolder", Find ("ModelPrefab(Clone)").transform.parent.gameObject.name);
 		Assert.True (File.Exists (Files + "robot/AndroidModels/androidbundle") && File.Exists (Files + "robot/iOSModels/iosbundle"));
+
+		// Loaded again after another target, it replaces the first model.
+		Model ("chair", "", "o seat\n");
+		Run ("lose robot", "see chair");
+		Assert.True (Until (() => Shown ("seat")));
+		Run ("lose chair", "see robot");
+		Assert.True (Until (() => Shown ("ModelPrefab(Clone)")));
+		Frames (1);
+		Assert.Single (Player.Objects, o => o.name == "ModelPrefab(Clone)");
 	}
 
 	[Fact]

@@ -37,10 +37,12 @@ public class RuleTests : Scene
 	public void FailedDownloadsAreLogged ()
 	{
 		Targets ();
-		Serve ("content.example/apps/demo.xml", Config (1, "cards", "gone"));
+		// A dataset that fails to load or download is passed over.
+		Serve ("content.example/apps/demo.xml", Config (1, "bad", "gone", "cards"));
+		Serve ("content.example/vuforia-zips/bad.zip", Zip ("bad.xml", "not xml", "bad.dat", ""));
 		Serve ("content.example/recos/chair.xml", "<RECO><TYPE>model</TYPE></RECO>");
-		HostScene.Load (data, "demo", content);
-		Assert.True (Until (() => Log.Contains ("[GMADownloader.Download] http://content.example/vuforia-zips/gone.zip failed:404 Not Found")));
+		Assert.True (Start ());
+		Assert.Contains ("[Dataset.DownloadAndInstall] http://content.example/vuforia-zips/gone.zip failed:404 Not Found", Log);
 
 		Run ("see chair");
 		Assert.True (Until (() => Log.Contains ("[GMAContent.DownloadError] http://models.example/get/zip?id=chair failed:404 Not Found")));
