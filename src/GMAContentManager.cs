@@ -116,7 +116,7 @@ public class GMAContentManager : MonoBehaviour
 			
 			// The PlayerPrefs key, the files and both collections are cleared together, so a later
 			// Start does not rebuild a half-deleted entry.
-			PlayerPrefs.DeleteKey (existedContents[0].id.ToString());
+			PlayerPrefs.DeleteKey (existedContents[0].id);
 			existedContents[0].Destroy ();
 			downloadedContent.Remove(existedContents[0].id);
 			existedContents.RemoveAt(0);
@@ -177,7 +177,7 @@ public class GMAContentManager : MonoBehaviour
 			
 			// ToFileTimeUtc gives a long count of 100-nanosecond ticks, which Start reads back
 			// with long.TryParse.
-			PlayerPrefs.SetString (lastRequestedContent.id.ToString(), DateTime.UtcNow.ToFileTimeUtc().ToString());
+			PlayerPrefs.SetString (lastRequestedContent.id, DateTime.UtcNow.ToFileTimeUtc().ToString());
 			DeleteOldContent ();			
 		}
 		return lastRequestedContent;

@@ -102,8 +102,7 @@ public class GMADatasetManager : MonoBehaviour
 	public IEnumerator ConfigDownloadedCoroutine (string config)
 	{
 		// Parse xml
-		string data = config;
-		Dictionary<string, uint> configR = ParseXml (data);
+		Dictionary<string, uint> configR = ParseXml (config);
 
 		// Read config file
 		Dictionary<string, uint> configL = ReadLocalConfig ();
@@ -330,8 +329,6 @@ public class GMADatasetManager : MonoBehaviour
 					tb.gameObject.name = name;
 				
 				tb.gameObject.AddComponent<GMATrackableEventHandler>();
-				
-				ImageTargetBehaviour itb = tb.gameObject.GetComponent<ImageTargetBehaviour> ();
 			}
 			
 			// ConfigDownloadedCoroutine waits for this flag, which a failed load or download also

@@ -58,10 +58,6 @@ public class GMATouchController : MonoBehaviour, IPointerDownHandler, IPointerUp
 					alpha = -alpha;
 			}
 			
-			//Translate with second finger
-			Vector2 t = (touches[0].delta + touches[1].delta)/2;
-			float magT = t.magnitude;
-			
 			//Delta angle
 			float da = 0;
 			if(!float.IsNaN(alpha))

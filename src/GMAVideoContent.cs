@@ -210,7 +210,7 @@ public class GMAVideoContent : GMAContent
 		
 		// Height over width, e.g. 1920x1080 gives 0.5625. A meta aspect of 0 falls back to this
 		// value.
-		float videoAspect = (float)videoHeight / (float)videoWidth;
+		float videoAspect = (float)videoHeight / videoWidth;
 		float targetAspect = meta.aspect == 0f ? videoAspect : this.meta.aspect;
 
 		float scale = 1f;

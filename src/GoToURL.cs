@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 /// <summary>
 /// Component that opens a fixed address set in the inspector.
@@ -26,9 +25,6 @@ public class GoToURL : MonoBehaviour
 	/// </summary>
 	public void Go ()
 	{
-		Dictionary<string, string> dimensions = new Dictionary<string, string> ();
-		dimensions.Add ("id", id);
-		dimensions.Add ("url", url);
 		Application.OpenURL (url);
 	}
 }

@@ -11,7 +11,7 @@ public class MemoryInfo
 	{
 		float sTime = Time.realtimeSinceStartup;
 		// Bytes to MiB (1024*1024), e.g. 5242880 bytes gives 5.0.
-		float size = (float)SizeOfFolder(Application.persistentDataPath + "/Files") / 1048576.0f;
+		float size = SizeOfFolder(Application.persistentDataPath + "/Files") / 1048576.0f;
 		sTime = Time.realtimeSinceStartup - sTime;
 		Debug.Log("Size " + size + " (" + sTime + ")");
 		return size;
@@ -30,8 +30,7 @@ public class MemoryInfo
 			{
 				try 
 				{
-					string name = names[i];
-					FileInfo fi = new FileInfo(name);
+					FileInfo fi = new FileInfo(names[i]);
 					size += fi.Length;
 				}
 				catch
@@ -45,8 +44,7 @@ public class MemoryInfo
 			{
 				try
 				{
-					string name = names[i];
-					size += SizeOfFolder(name);
+					size += SizeOfFolder(names[i]);
 				}
 				catch 
 				{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 /// <summary>
 /// Keeps one overlay per device orientation and applies the button flags to whichever overlay is
@@ -245,22 +244,11 @@ public class UIManager : MonoBehaviour
 
 	public void GoToUrl ()
 	{
-
-		Dictionary<string, string> dimensions = new Dictionary<string, string> ();
-		dimensions.Add ("id", id);
-		dimensions.Add ("url", url);
-
 		Application.OpenURL (url);
 	}
 
 	public void Call ()
 	{
-
-		Dictionary<string, string> dimensions = new Dictionary<string, string> ();
-		dimensions.Add ("id", id);
-		dimensions.Add ("url", phone);
-		
-
 		// phone is opened as a URL, so it needs a scheme the platform can handle.
 		Application.OpenURL (phone);
 	}
