@@ -55,14 +55,14 @@ public class GMAContent
 
 			GMALogger.Log ("[GMAContent.DownloadFinished] File downloaded " + fileName + fileExt);
 
-			string directoryName = Application.persistentDataPath + "/Files/" + fileName + fileExt;
-			GMALogger.Log ("[GMAContent.DownloadFinished] Write path " + directoryName);
+			string filePath = Application.persistentDataPath + "/Files/" + fileName + fileExt;
+			GMALogger.Log ("[GMAContent.DownloadFinished] Write path " + filePath);
 	
 			// An earlier copy is deleted first, so the new download fully replaces it.
-			if (File.Exists (directoryName)) 
+			if (File.Exists (filePath)) 
 			{
 				GMALogger.Log ("[GMAContent.DownloadFinished] File exist");
-				File.Delete (directoryName);
+				File.Delete (filePath);
 			} 
 
 			// Check directory
@@ -71,7 +71,7 @@ public class GMAContent
 				Directory.CreateDirectory (Application.persistentDataPath + "/Files");
 			}
 
-			File.WriteAllBytes (directoryName, www.bytes);
+			File.WriteAllBytes (filePath, www.bytes);
 		}
 	}
 	
@@ -120,25 +120,25 @@ public class GMAContent
 	/// </summary>
 	public virtual void Destroy ()
 	{
-		string directoryPath = Application.persistentDataPath + "/Files/" + id;
-		GMALogger.LogWarning ("[GMAContent.Destroy] Delete directory " + directoryPath);
-		if (Directory.Exists (directoryPath)) 
+		string path = Application.persistentDataPath + "/Files/" + id;
+		GMALogger.LogWarning ("[GMAContent.Destroy] Delete directory " + path);
+		if (Directory.Exists (path)) 
 		{
-			Directory.Delete (directoryPath, true);
+			Directory.Delete (path, true);
 		}
 
-		directoryPath = Application.persistentDataPath + "/Files/" + fileName + fileExt;
-		GMALogger.LogWarning ("[GMAContent.Destroy] Delete file " + directoryPath);
-		if (File.Exists (directoryPath)) 
+		path = Application.persistentDataPath + "/Files/" + fileName + fileExt;
+		GMALogger.LogWarning ("[GMAContent.Destroy] Delete file " + path);
+		if (File.Exists (path)) 
 		{
-			File.Delete (directoryPath);
+			File.Delete (path);
 		}
 
-		directoryPath = Application.persistentDataPath + "/Files/" + id + ".meta";
-		GMALogger.LogWarning ("[GMAContent.Destroy] Delete file " + directoryPath);
-		if (File.Exists (directoryPath)) 
+		path = Application.persistentDataPath + "/Files/" + id + ".meta";
+		GMALogger.LogWarning ("[GMAContent.Destroy] Delete file " + path);
+		if (File.Exists (path)) 
 		{
-			File.Delete (directoryPath);
+			File.Delete (path);
 		}
 	}
 }

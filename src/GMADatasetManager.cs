@@ -52,15 +52,15 @@ public class GMADatasetManager : MonoBehaviour
 			GMALogger.Log("[GMADatasetManager.ConfigDownloadError] " + www.url + " failed:" + www.error);
 	
 			// Read config file
-			Dictionary<string, uint> configL = ReadLocalConfig ();
+			Dictionary<string, uint> localConfig = ReadLocalConfig ();
 
-			foreach (string key in configL.Keys)
+			foreach (string key in localConfig.Keys)
 			{
 				if (!datasets.ContainsKey(key))
 				{
-					datasets.Add(key, new Dataset(key, configL[key]));
+					datasets.Add(key, new Dataset(key, localConfig[key]));
 				}
-				else if (configL.ContainsKey(key) && configL[key] > datasets[key].updated)
+				else if (localConfig.ContainsKey(key) && localConfig[key] > datasets[key].updated)
 				{
 					Debug.Log("Redownload " + key);
 					datasets[key].Redownload();
@@ -90,8 +90,8 @@ public class GMADatasetManager : MonoBehaviour
 				Directory.CreateDirectory (Application.persistentDataPath + "/Files");
 			}
 			
-			string directoryName = Application.persistentDataPath + "/Files/" + appId + ".xml";
-			File.WriteAllBytes (directoryName, www.bytes);
+			string filePath = Application.persistentDataPath + "/Files/" + appId + ".xml";
+			File.WriteAllBytes (filePath, www.bytes);
 		}
 	}
 	
@@ -102,14 +102,14 @@ public class GMADatasetManager : MonoBehaviour
 	public IEnumerator ConfigDownloadedCoroutine (string config)
 	{
 		// Parse xml
-		Dictionary<string, uint> configR = ParseXml (config);
+		Dictionary<string, uint> remoteConfig = ParseXml (config);
 
 		// Read config file
-		Dictionary<string, uint> configL = ReadLocalConfig ();
+		Dictionary<string, uint> localConfig = ReadLocalConfig ();
 
 		yield return null;
 
-		foreach (string key in configR.Keys)
+		foreach (string key in remoteConfig.Keys)
 		{
 			Dataset dataSet = null;
 
@@ -120,7 +120,7 @@ public class GMADatasetManager : MonoBehaviour
 				try{
 					if (!datasets.ContainsKey(key))
 					{
-						dataSet = new Dataset(key, configR[key]);
+						dataSet = new Dataset(key, remoteConfig[key]);
 
 						datasets.Add(key, dataSet);
 					}
@@ -131,8 +131,8 @@ public class GMADatasetManager : MonoBehaviour
 
 					// A key missing from the saved config, or with a larger remote UPDATED, is
 					// redownloaded. Redownload does nothing while the dataset is still loading.
-					if (!configL.ContainsKey(key) 
-					    || (configL.ContainsKey(key) && configR[key] > configL[key]))
+					if (!localConfig.ContainsKey(key) 
+					    || (localConfig.ContainsKey(key) && remoteConfig[key] > localConfig[key]))
 					{
 						// Redownload dataset
 						Debug.Log("Redownload " + key);
@@ -161,14 +161,14 @@ public class GMADatasetManager : MonoBehaviour
 	public Dictionary<string, uint> ReadLocalConfig ()
 	{
 		string data = string.Empty;
-		string directoryName = Application.persistentDataPath + "/Files/" + appId + ".xml";
-		if (File.Exists (directoryName)) 
+		string filePath = Application.persistentDataPath + "/Files/" + appId + ".xml";
+		if (File.Exists (filePath)) 
 		{
-			data = File.ReadAllText(directoryName);	
+			data = File.ReadAllText(filePath);	
 		}
 		else
 		{
-			Debug.Log("File not exist " + directoryName);
+			Debug.Log("File not exist " + filePath);
 		}
 		return ParseXml (data);
 	}
@@ -381,8 +381,8 @@ public class GMADatasetManager : MonoBehaviour
 				}
 				
 				// The zip is overwritten and then unpacked into the shared Files/Datasets folder.
-				string directoryName = Application.persistentDataPath + "/Files/" + id + ".zip";
-				File.WriteAllBytes (directoryName, www.bytes);
+				string filePath = Application.persistentDataPath + "/Files/" + id + ".zip";
+				File.WriteAllBytes (filePath, www.bytes);
 
 				UnzipAndInstall ();
 			}

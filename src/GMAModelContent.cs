@@ -50,16 +50,16 @@ public class GMAModelContent : GMAContent {
 	// Remote Content
 	public void DownloadRemote() {
 		remoteDownloading = true;
-		string url_ = "http://models.example/get/zip?id=" + fileName;
-		GMALogger.Log("[GMAModelContent.DownloadRemote] Downloading " + url_);
+		string url = "http://models.example/get/zip?id=" + fileName;
+		GMALogger.Log("[GMAModelContent.DownloadRemote] Downloading " + url);
 
-		DownloadProgress = GMADownloader.Instance().Download(url_, DownloadFinished, DownloadError); 
+		DownloadProgress = GMADownloader.Instance().Download(url, DownloadFinished, DownloadError); 
 	}
 	public void DownloadLocal() {
 		remoteDownloading = false;
-		string p = Application.persistentDataPath + "/Files/" + fileName + fileExt;
+		string path = Application.persistentDataPath + "/Files/" + fileName + fileExt;
 
-		if(File.Exists(p)) {
+		if(File.Exists(path)) {
 			GMALogger.LogWarning("[GMAModelContent.DownloadLocal] File exists");
 			ModelDownloaded();
 		} else {

@@ -58,9 +58,9 @@ public class GMAUnityModelContent : GMAContent {
 	}
 	public void DownloadLocal() {
 		remoteDownloading = false;
-		string p = Application.persistentDataPath + "/Files/" + fileName + fileExt;
+		string path = Application.persistentDataPath + "/Files/" + fileName + fileExt;
 
-		if(File.Exists(p)) {
+		if(File.Exists(path)) {
 			GMALogger.LogWarning("[GMAUnityModelContent.DownloadLocal] File exists");
 			ModelDownloaded();
 		} else {
@@ -122,12 +122,12 @@ public class GMAUnityModelContent : GMAContent {
 	}
 
 	public void LoadModel() {
-		GameObject g = new GameObject("ABLoader");
-		GMAABLoader l = g.AddComponent<GMAABLoader>();
-		l.assetBundlesPath = "file://" + Application.persistentDataPath + "/Files/" + id + "/";
-		l.assetBundleName = AssetBundles.Utility.GetPlatformName().ToLower()+"bundle";
-        l.assetName = "ModelPrefab";
-		l.onFinish = ModelLoaded;
+		GameObject loaderObject = new GameObject("ABLoader");
+		GMAABLoader loader = loaderObject.AddComponent<GMAABLoader>();
+		loader.assetBundlesPath = "file://" + Application.persistentDataPath + "/Files/" + id + "/";
+		loader.assetBundleName = AssetBundles.Utility.GetPlatformName().ToLower()+"bundle";
+        loader.assetName = "ModelPrefab";
+		loader.onFinish = ModelLoaded;
 	}
 	public void ModelLoaded(GMAABLoader loader) {
 		GameObject.Destroy(model);
