@@ -136,7 +136,6 @@ public class GMADatasetManager : MonoBehaviour
 					{
 						// Redownload dataset
 						Debug.Log("Redownload " + key);
-						dataSet = datasets[key];
 						dataSet.Redownload();
 					}
 				}catch{
